@@ -1,5 +1,6 @@
 using DHTMLEDLib;
 using KWNetEditLib;
+using Microsoft.Win32;
 using mshtml;
 using System;
 using System.Collections;
@@ -7,6 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -225,6 +227,7 @@ namespace KW_HtmlEditor
             this.Controls.Add(this.menuStrip1);
             this.MainMenuStrip = this.menuStrip1;
             base.Name = "HtmlPadCtr";
+            base.StartPosition = FormStartPosition.Manual;
             base.FormClosing += new FormClosingEventHandler(this.QuitForm);
             base.ResizeEnd += new EventHandler(this.kwEdit_ChangePosition);
             base.Resize += new EventHandler(this.kwEdit_ChangePosition);
@@ -676,6 +679,54 @@ namespace KW_HtmlEditor
                 this.shellToolStripMenuItem.DropDownItems.Add(this.shellMenuItems[i]);
                 i = i + 1;
             }
+        }
+
+        private string GetApplicationPath()
+        {
+            string path = null;
+            path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            return string.Concat(path, Path.DirectorySeparatorChar.ToString());
+        }
+
+        private void GetShellItems()
+        {
+            RegistryKey key = null;
+            RegistryKey verbKey = null;
+            string fileType = null;
+            string menuEntry = null;
+            HtmlPadCtr.shell_Items.Clear();
+            if (this.instDoc.GetFileName().Length <= 0)
+            {
+                return;
+            }
+            key = Registry.ClassesRoot.OpenSubKey(Path.GetExtension(this.instDoc.GetFileName()));
+            if (key == null)
+            {
+                return;
+            }
+            fileType = key.GetValue("") as string;
+            key.Close();
+            if (string.IsNullOrEmpty(fileType))
+            {
+                return;
+            }
+            key = Registry.ClassesRoot.OpenSubKey(string.Concat(fileType, "\\shell"));
+            if (key == null)
+            {
+                return;
+            }
+            foreach (string verb in key.GetSubKeyNames())
+            {
+                verbKey = key.OpenSubKey(verb);
+                menuEntry = verbKey.GetValue("") as string;
+                verbKey.Close();
+                if (string.IsNullOrEmpty(menuEntry))
+                {
+                    menuEntry = verb;
+                }
+                HtmlPadCtr.shell_Items.Add(new ShellEntry(menuEntry, verb));
+            }
+            key.Close();
         }
 
         private void GetSizeAndLocation()
