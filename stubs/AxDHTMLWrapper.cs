@@ -31,7 +31,7 @@ namespace AxKWNetEditLib
         {
             this.textBox = new TextBox();
             this.textBox.Multiline = true;
-            this.textBox.ScrollBars = ScrollBars.Both;
+            this.textBox.ScrollBars = ScrollBars.Vertical;
             this.textBox.Dock = DockStyle.Fill;
             this.textBox.TextChanged += new EventHandler(this.textBox_TextChanged);
             this.sourceCheckBox = new CheckBox();
