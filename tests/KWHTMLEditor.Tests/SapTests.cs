@@ -1,4 +1,5 @@
 using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 namespace KW_HtmlEditor.Tests
@@ -42,11 +43,11 @@ namespace KW_HtmlEditor.Tests
             User.Start(SapTests.StartFromSap(path), delegate(HtmlPadCtr form)
             {
                 User.Editor(form).Select(Page.IndexOf("Hello"), 5);
-                User.Answer("SAP Knowledge Warehouse", delegate(System.Windows.Forms.Form dialog)
+                User.Answer("SAP Knowledge Warehouse", delegate(Form dialog)
                 {
-                    foreach (System.Windows.Forms.Control control in dialog.Controls)
+                    foreach (Control control in dialog.Controls)
                     {
-                        if (control is System.Windows.Forms.TextBox)
+                        if (control is TextBox)
                         {
                             control.Text = "KW:IO_4711";
                         }
