@@ -391,6 +391,10 @@ namespace KW_HtmlEditor
 
         private void kwEdit_ChangePosition(object sender, EventArgs e)
         {
+            if (this.ctrlDHTMLWrapper == null)
+            {
+                return;
+            }
             this.ctrlDHTMLWrapper.Top = this.menuStrip1.Height + 10;
             this.ctrlDHTMLWrapper.Left = 0;
             this.ctrlDHTMLWrapper.Height = base.Height - this.menuStrip1.Height * 3;
@@ -631,7 +635,7 @@ namespace KW_HtmlEditor
                 exception = exception6;
                 MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
-            num = Module1.ShellExecuteW(0, str1, str, 0, 0, 0);
+            num = Module1.ShellExecuteW(0, str1, str, 0, 0, 1);
             IntPtr intPtr2 = new IntPtr((void*)str);
             Marshal.FreeHGlobal(intPtr2);
             IntPtr intPtr3 = new IntPtr((void*)str1);
