@@ -57,12 +57,8 @@ namespace KW_HtmlEditor
         {
             string path = null;
             Icon icon = null;
-            Exception exception;
             string empty;
-            Exception exception1;
-            exception1 = null;
             empty = null;
-            exception = null;
             bool flag = false;
             try
             {
@@ -81,11 +77,9 @@ namespace KW_HtmlEditor
                         DateTime lastWriteTime = File.GetLastWriteTime(this.instDoc.GetFileName());
                         this.instDoc.SetLastModified(lastWriteTime);
                     }
-                    catch (Exception exception3)
+                    catch (Exception exception)
                     {
-                        Exception exception2 = exception3;
-                        exception1 = exception2;
-                        MessageBox.Show(string.Concat("set time-stamp fails, ", exception1.Message), "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        MessageBox.Show(string.Concat("set time-stamp fails, ", exception.Message), "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }
                 }
                 this.InitializeComponent();
@@ -117,9 +111,8 @@ namespace KW_HtmlEditor
                     {
                         this.ctrlDHTMLWrapper.OpenDocument(this.instDoc.GetFileName(), 0, this.instDoc.GetLanguage());
                     }
-                    catch (Exception exception4)
+                    catch (Exception exception)
                     {
-                        exception = exception4;
                         MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         throw exception;
                     }
@@ -242,10 +235,8 @@ namespace KW_HtmlEditor
         private void insertSAPKWLinkToolStripMenuItem_Click(object sender, EventArgs e)
         {
             string kWLink;
-            Exception exception;
             IDHTMLEdit controlIterface = null;
             kWLink = null;
-            exception = null;
             controlIterface = (IDHTMLEdit)this.ctrlDHTMLWrapper.DHTMLEditing;
             if (controlIterface.DOM.selection.type == "None")
             {
@@ -262,10 +253,8 @@ namespace KW_HtmlEditor
                     {
                         this.ctrlDHTMLWrapper.InsertLink(kWLink);
                     }
-                    catch (Exception exception1)
+                    catch (Exception exception)
                     {
-                        Exception exception2 = exception1;
-                        exception = exception2;
                         MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }
                 }
@@ -310,7 +299,6 @@ namespace KW_HtmlEditor
 
         private void openToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Exception exception = null;
             this.openFileDialog1.Filter = "(*.html)|*.html|(*.htm)|*.htm";
             if (this.openFileDialog1.ShowDialog() == DialogResult.OK)
             {
@@ -327,10 +315,8 @@ namespace KW_HtmlEditor
                     {
                         this.ctrlDHTMLWrapper.OpenDocument(this.openFileDialog1.FileName, 0, "DE");
                     }
-                    catch (Exception exception1)
+                    catch (Exception exception)
                     {
-                        Exception exception2 = exception1;
-                        exception = exception2;
                         MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         Module1._exit(1);
                     }
@@ -446,11 +432,8 @@ namespace KW_HtmlEditor
 
         private void saveToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Exception exception;
             string fullFileName;
-            Exception exception1 = null;
             fullFileName = null;
-            exception = null;
             if (this.handle != 0)
             {
                 if (this.instDoc == null || this.instDoc.GetFileName().Length <= 0)
@@ -464,11 +447,9 @@ namespace KW_HtmlEditor
                     {
                         this.ctrlDHTMLWrapper.SaveDocument();
                     }
-                    catch (Exception exception3)
+                    catch (Exception exception)
                     {
-                        Exception exception2 = exception3;
-                        exception1 = exception2;
-                        MessageBox.Show(exception1.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         Module1._exit(1);
                     }
                 }
@@ -484,10 +465,8 @@ namespace KW_HtmlEditor
                         this.instDoc.SetFileName(fullFileName);
                     }
                 }
-                catch (Exception exception5)
+                catch (Exception exception)
                 {
-                    Exception exception4 = exception5;
-                    exception = exception4;
                     MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     Module1._exit(1);
                 }
@@ -529,11 +508,9 @@ namespace KW_HtmlEditor
         {
             IEnumerator enumerator;
             IDisposable disposable;
-            Exception exception;
             Control control;
             enumerator = null;
             control = null;
-            exception = null;
             enumerator = this.Controls.GetEnumerator();
             try
             {
@@ -562,10 +539,8 @@ namespace KW_HtmlEditor
                 {
                     this.ctrlDHTMLWrapper.OpenDocument(this.instDoc.GetFileName(), 0, this.instDoc.GetLanguage());
                 }
-                catch (Exception exception1)
+                catch (Exception exception)
                 {
-                    Exception exception2 = exception1;
-                    exception = exception2;
                     MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     Module1._exit(1);
                 }
@@ -580,10 +555,6 @@ namespace KW_HtmlEditor
             char* str = null;
             char* str1 = null;
             int num1;
-            Exception exception;
-            Exception exception1;
-            exception1 = null;
-            exception = null;
             num1 = 0;
             if (this.instDoc == null || this.instDoc.GetFileName().Length <= 0)
             {
@@ -599,10 +570,8 @@ namespace KW_HtmlEditor
             {
                 this.ctrlDHTMLWrapper.CloseDocument(this.saveMode);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                Exception exception2 = exception3;
-                exception = exception2;
                 MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             num1 = this.ctrlDHTMLWrapper.DocChanged;
@@ -618,21 +587,17 @@ namespace KW_HtmlEditor
                 IntPtr intPtr = Marshal.StringToHGlobalAuto(command);
                 str1 = (char*)intPtr.ToPointer();
             }
-            catch (Exception exception5)
+            catch (Exception exception)
             {
-                Exception exception4 = exception5;
-                exception1 = exception4;
-                MessageBox.Show(exception1.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             try
             {
                 IntPtr intPtr1 = Marshal.StringToHGlobalAuto(this.instDoc.GetFileName());
                 str = (char*)intPtr1.ToPointer();
             }
-            catch (Exception exception7)
+            catch (Exception exception)
             {
-                Exception exception6 = exception7;
-                exception = exception6;
                 MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             num = Module1.ShellExecuteW(0, str1, str, 0, 0, 1);
@@ -771,8 +736,6 @@ namespace KW_HtmlEditor
         {
             string str = null;
             string path;
-            Exception exception1;
-            exception1 = null;
             str = "100;100;850;1000";
             if (base.WindowState == FormWindowState.Minimized)
             {
@@ -785,11 +748,9 @@ namespace KW_HtmlEditor
             {
                 File.WriteAllText(this.settingsFile, str);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                Exception exception3 = exception2;
-                exception1 = exception3;
-                MessageBox.Show("Can not save application settings, " + exception1.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show("Can not save application settings, " + exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
