@@ -133,8 +133,7 @@ namespace KW_HtmlEditor
 
         public AxKWNetEditLib.AxDHTMLWrapper GetDHTMLControl()
         {
-            AxKWNetEditLib.AxDHTMLWrapper axDHTMLWrapper = this.ctrlDHTMLWrapper;
-            return axDHTMLWrapper;
+            return this.ctrlDHTMLWrapper;
         }
 
         private void InitializeComponent()
@@ -293,7 +292,7 @@ namespace KW_HtmlEditor
             }
             else
             {
-                MessageBox.Show(string.Concat(string.Concat("call '", text), "' failed: empty command"), "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(string.Concat("call '", text, "' failed: empty command"), "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
@@ -324,7 +323,7 @@ namespace KW_HtmlEditor
                 }
                 else
                 {
-                    MessageBox.Show(string.Concat(string.Concat("file '", this.openFileDialog1.FileName), "' doesn't exist"), "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    MessageBox.Show(string.Concat("file '", this.openFileDialog1.FileName, "' doesn't exist"), "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
         }
@@ -335,21 +334,12 @@ namespace KW_HtmlEditor
             string str = null;
             flag = false;
             str = "";
-            byte num;
             DateTime lastWriteTime;
             DateTime dateTime;
             if (this.ctrlDHTMLWrapper != null)
             {
                 this.ctrlDHTMLWrapper.CloseDocument(this.saveMode);
-                if (this.ctrlDHTMLWrapper.DocChanged != 0)
-                {
-                    num = 1;
-                }
-                else
-                {
-                    num = 0;
-                }
-                flag = num != 0;
+                flag = this.ctrlDHTMLWrapper.DocChanged != 0;
                 if (!flag)
                 {
                     str = this.ctrlDHTMLWrapper.Components;
@@ -400,8 +390,7 @@ namespace KW_HtmlEditor
             if (this.ctrlDHTMLWrapper != null)
             {
                 this.ctrlDHTMLWrapper.CloseDocument(this.saveMode);
-                bool docChanged = this.ctrlDHTMLWrapper.DocChanged != 0;
-                flag = docChanged;
+                flag = this.ctrlDHTMLWrapper.DocChanged != 0;
                 if (!flag)
                 {
                     str = this.ctrlDHTMLWrapper.Components;
@@ -633,10 +622,8 @@ namespace KW_HtmlEditor
         private void AddMenuItemsForShell()
         {
             int i;
-            ToolStripItem[] toolStripItemArray = null;
             this.shellToolStripMenuItem.DropDownItems.Clear();
-            toolStripItemArray = new ToolStripItem[HtmlPadCtr.shell_Items.Count];
-            this.shellMenuItems = toolStripItemArray;
+            this.shellMenuItems = new ToolStripItem[HtmlPadCtr.shell_Items.Count];
             i = 0;
             while (i < HtmlPadCtr.shell_Items.Count)
             {
@@ -736,12 +723,11 @@ namespace KW_HtmlEditor
         {
             string str = null;
             string path;
-            str = "100;100;850;1000";
             if (base.WindowState == FormWindowState.Minimized)
             {
                 base.WindowState = FormWindowState.Normal;
             }
-            str = string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(Convert.ToString(this.Top) + ";", Convert.ToString(this.Left)), ";"), Convert.ToString(this.Height)), ";"), Convert.ToString(this.Width));
+            str = string.Concat(Convert.ToString(this.Top), ";", Convert.ToString(this.Left), ";", Convert.ToString(this.Height), ";", Convert.ToString(this.Width));
             path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             this.settingsFile = path + "\\KW_HtmlEditor.ini";
             try
@@ -758,7 +744,6 @@ namespace KW_HtmlEditor
         {
             int num;
             int num1;
-            int num2 = 0;
             num = 0;
             num1 = 0;
             num = strString.IndexOf(";");
@@ -767,7 +752,7 @@ namespace KW_HtmlEditor
                 MessageBox.Show("Wrong application settings in the KW_HtmlEditor.ini file", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            num1 = int.Parse(strString.Substring(num2, num));
+            num1 = int.Parse(strString.Substring(0, num));
             this.Top = num1;
             strString = strString.Substring(num + 1);
             num = strString.IndexOf(";");
@@ -776,7 +761,7 @@ namespace KW_HtmlEditor
                 MessageBox.Show("Wrong application settings in the KW_HtmlEditor.ini file", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            num1 = int.Parse(strString.Substring(num2, num));
+            num1 = int.Parse(strString.Substring(0, num));
             this.Left = num1;
             strString = strString.Substring(num + 1);
             num = strString.IndexOf(";");
@@ -785,7 +770,7 @@ namespace KW_HtmlEditor
                 MessageBox.Show("Wrong application settings in the KW_HtmlEditor.ini file", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            num1 = int.Parse(strString.Substring(num2, num));
+            num1 = int.Parse(strString.Substring(0, num));
             this.Height = num1;
             strString = strString.Substring(num + 1);
             num1 = int.Parse(strString);
