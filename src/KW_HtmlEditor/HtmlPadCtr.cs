@@ -57,9 +57,9 @@ namespace KW_HtmlEditor
         {
             string path = null;
             Icon icon = null;
-            string empty;
-            empty = null;
-            bool flag = false;
+            string localAppData;
+            localAppData = null;
+            bool initialized = false;
             try
             {
                 path = this.GetApplicationPath();
@@ -93,8 +93,8 @@ namespace KW_HtmlEditor
                 }
                 this.GetShellItems();
                 this.AddMenuItemsForShell();
-                empty = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                this.settingsFile = string.Concat(empty, "\\KW_HtmlEditor.ini");
+                localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                this.settingsFile = string.Concat(localAppData, "\\KW_HtmlEditor.ini");
                 if (!File.Exists(this.settingsFile))
                 {
                     this.settingsFile = string.Concat(path, "KW_HtmlEditor.ini");
@@ -120,11 +120,11 @@ namespace KW_HtmlEditor
                 base.Text = this.instDoc.GetFileName();
                 base.WindowState = FormWindowState.Normal;
                 this.saveMode = DHTMLWRAPPER_SAVEMODE.DHTMLWRAPPER_SAVEMODE_SILENTLY;
-                flag = true;
+                initialized = true;
             }
             finally
             {
-                if (!flag)
+                if (!initialized)
                 {
                     base.Dispose(true);
                 }
@@ -234,10 +234,10 @@ namespace KW_HtmlEditor
         private void insertSAPKWLinkToolStripMenuItem_Click(object sender, EventArgs e)
         {
             string kWLink;
-            IDHTMLEdit controlIterface = null;
+            IDHTMLEdit controlInterface = null;
             kWLink = null;
-            controlIterface = (IDHTMLEdit)this.ctrlDHTMLWrapper.DHTMLEditing;
-            if (controlIterface.DOM.selection.type == "None")
+            controlInterface = (IDHTMLEdit)this.ctrlDHTMLWrapper.DHTMLEditing;
+            if (controlInterface.DOM.selection.type == "None")
             {
                 MessageBox.Show("Nothing selected", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
@@ -265,15 +265,15 @@ namespace KW_HtmlEditor
 
         private void ShellMenuItem_Click(object sender, EventArgs e)
         {
-            string mENU_COMMAND;
+            string menuCommand;
             ShellEntry shellEntry;
             string text;
             ToolStripMenuItem toolStripMenuItem = null;
-            mENU_COMMAND = null;
+            menuCommand = null;
             text = null;
             shellEntry = null;
             toolStripMenuItem = (ToolStripMenuItem)sender;
-            mENU_COMMAND = "";
+            menuCommand = "";
             text = toolStripMenuItem.Text;
             List<ShellEntry>.Enumerator enumerator = HtmlPadCtr.shell_Items.GetEnumerator();
             while (enumerator.MoveNext())
@@ -283,12 +283,12 @@ namespace KW_HtmlEditor
                 {
                     continue;
                 }
-                mENU_COMMAND = shellEntry.GetMenuCommand();
+                menuCommand = shellEntry.GetMenuCommand();
                 break;
             }
-            if (mENU_COMMAND != "")
+            if (menuCommand != "")
             {
-                this.StartShellProcess(mENU_COMMAND);
+                this.StartShellProcess(menuCommand);
             }
             else
             {
@@ -330,24 +330,24 @@ namespace KW_HtmlEditor
 
         private void exitToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool flag;
-            string str = null;
-            flag = false;
-            str = "";
+            bool docChanged;
+            string components = null;
+            docChanged = false;
+            components = "";
             DateTime lastWriteTime;
             DateTime dateTime;
             if (this.ctrlDHTMLWrapper != null)
             {
                 this.ctrlDHTMLWrapper.CloseDocument(this.saveMode);
-                flag = this.ctrlDHTMLWrapper.DocChanged != 0;
-                if (!flag)
+                docChanged = this.ctrlDHTMLWrapper.DocChanged != 0;
+                if (!docChanged)
                 {
-                    str = this.ctrlDHTMLWrapper.Components;
+                    components = this.ctrlDHTMLWrapper.Components;
                     this.ctrlDHTMLWrapper.ShowUI(false);
                     this.ctrlDHTMLWrapper = null;
                 }
             }
-            if (!flag)
+            if (!docChanged)
             {
                 if (this.instDoc != null && this.instDoc.GetFileName().Length > 0)
                 {
@@ -357,7 +357,7 @@ namespace KW_HtmlEditor
                         this.instDoc.Change();
                         dateTime = File.GetLastWriteTime(this.instDoc.GetFileName());
                         this.instDoc.SetLastModified(dateTime);
-                        this.instDoc.SetComponents(str);
+                        this.instDoc.SetComponents(components);
                     }
                 }
                 this.SetSizeAndLocation();
@@ -383,22 +383,22 @@ namespace KW_HtmlEditor
 
         private void QuitForm(object sender, FormClosingEventArgs e)
         {
-            bool flag;
-            string str = null;
-            flag = false;
-            str = "";
+            bool docChanged;
+            string components = null;
+            docChanged = false;
+            components = "";
             if (this.ctrlDHTMLWrapper != null)
             {
                 this.ctrlDHTMLWrapper.CloseDocument(this.saveMode);
-                flag = this.ctrlDHTMLWrapper.DocChanged != 0;
-                if (!flag)
+                docChanged = this.ctrlDHTMLWrapper.DocChanged != 0;
+                if (!docChanged)
                 {
-                    str = this.ctrlDHTMLWrapper.Components;
+                    components = this.ctrlDHTMLWrapper.Components;
                     this.ctrlDHTMLWrapper.ShowUI(false);
                     this.ctrlDHTMLWrapper = null;
                 }
             }
-            if (!flag)
+            if (!docChanged)
             {
                 if (this.instDoc != null && this.instDoc.GetFileName().Length > 0)
                 {
@@ -408,7 +408,7 @@ namespace KW_HtmlEditor
                         this.instDoc.Change();
                         DateTime dateTime = File.GetLastWriteTime(this.instDoc.GetFileName());
                         this.instDoc.SetLastModified(dateTime);
-                        this.instDoc.SetComponents(str);
+                        this.instDoc.SetComponents(components);
                     }
                 }
                 this.SetSizeAndLocation();
@@ -540,11 +540,11 @@ namespace KW_HtmlEditor
 
         private unsafe void StartShellProcess(string command)
         {
-            int num;
-            char* str = null;
-            char* str1 = null;
-            int num1;
-            num1 = 0;
+            int result;
+            char* file = null;
+            char* operation = null;
+            int docChanged;
+            docChanged = 0;
             if (this.instDoc == null || this.instDoc.GetFileName().Length <= 0)
             {
                 MessageBox.Show("Shell call impossible: there is no document for editing", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -563,8 +563,8 @@ namespace KW_HtmlEditor
             {
                 MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
-            num1 = this.ctrlDHTMLWrapper.DocChanged;
-            if (num1 == 1)
+            docChanged = this.ctrlDHTMLWrapper.DocChanged;
+            if (docChanged == 1)
             {
                 return;
             }
@@ -574,7 +574,7 @@ namespace KW_HtmlEditor
             try
             {
                 IntPtr intPtr = Marshal.StringToHGlobalAuto(command);
-                str1 = (char*)intPtr.ToPointer();
+                operation = (char*)intPtr.ToPointer();
             }
             catch (Exception exception)
             {
@@ -583,20 +583,20 @@ namespace KW_HtmlEditor
             try
             {
                 IntPtr intPtr1 = Marshal.StringToHGlobalAuto(this.instDoc.GetFileName());
-                str = (char*)intPtr1.ToPointer();
+                file = (char*)intPtr1.ToPointer();
             }
             catch (Exception exception)
             {
                 MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
-            num = Module1.ShellExecuteW(0, str1, str, 0, 0, 1);
-            IntPtr intPtr2 = new IntPtr((void*)str);
+            result = Module1.ShellExecuteW(0, operation, file, 0, 0, 1);
+            IntPtr intPtr2 = new IntPtr((void*)file);
             Marshal.FreeHGlobal(intPtr2);
-            IntPtr intPtr3 = new IntPtr((void*)str1);
+            IntPtr intPtr3 = new IntPtr((void*)operation);
             Marshal.FreeHGlobal(intPtr3);
-            if (num < 33)
+            if (result < 33)
             {
-                MessageBox.Show(string.Concat("Shell call impossible, Err = ", Convert.ToString(num)), "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(string.Concat("Shell call impossible, Err = ", Convert.ToString(result)), "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             else
             {
@@ -688,7 +688,7 @@ namespace KW_HtmlEditor
         private void GetSizeAndLocation()
         {
             IEnumerator<string> enumerator = null;
-            string str = null;
+            string line = null;
             if (!File.Exists(this.settingsFile))
             {
                 MessageBox.Show("Settings file doesn't exist", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -699,12 +699,12 @@ namespace KW_HtmlEditor
             {
                 while (enumerator.MoveNext())
                 {
-                    str = enumerator.Current;
-                    if (str.StartsWith("'"))
+                    line = enumerator.Current;
+                    if (line.StartsWith("'"))
                     {
                         continue;
                     }
-                    this.ParseLine(str);
+                    this.ParseLine(line);
                     break;
                 }
             }
@@ -721,18 +721,18 @@ namespace KW_HtmlEditor
 
         private void SetSizeAndLocation()
         {
-            string str = null;
+            string settings = null;
             string path;
             if (base.WindowState == FormWindowState.Minimized)
             {
                 base.WindowState = FormWindowState.Normal;
             }
-            str = string.Concat(Convert.ToString(this.Top), ";", Convert.ToString(this.Left), ";", Convert.ToString(this.Height), ";", Convert.ToString(this.Width));
+            settings = string.Concat(Convert.ToString(this.Top), ";", Convert.ToString(this.Left), ";", Convert.ToString(this.Height), ";", Convert.ToString(this.Width));
             path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             this.settingsFile = path + "\\KW_HtmlEditor.ini";
             try
             {
-                File.WriteAllText(this.settingsFile, str);
+                File.WriteAllText(this.settingsFile, settings);
             }
             catch (Exception exception)
             {
@@ -740,41 +740,41 @@ namespace KW_HtmlEditor
             }
         }
 
-        private void ParseLine(string strString)
+        private void ParseLine(string line)
         {
-            int num;
-            int num1;
-            num = 0;
-            num1 = 0;
-            num = strString.IndexOf(";");
-            if (num <= 0)
+            int separator;
+            int value;
+            separator = 0;
+            value = 0;
+            separator = line.IndexOf(";");
+            if (separator <= 0)
             {
                 MessageBox.Show("Wrong application settings in the KW_HtmlEditor.ini file", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            num1 = int.Parse(strString.Substring(0, num));
-            this.Top = num1;
-            strString = strString.Substring(num + 1);
-            num = strString.IndexOf(";");
-            if (num <= 0)
+            value = int.Parse(line.Substring(0, separator));
+            this.Top = value;
+            line = line.Substring(separator + 1);
+            separator = line.IndexOf(";");
+            if (separator <= 0)
             {
                 MessageBox.Show("Wrong application settings in the KW_HtmlEditor.ini file", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            num1 = int.Parse(strString.Substring(0, num));
-            this.Left = num1;
-            strString = strString.Substring(num + 1);
-            num = strString.IndexOf(";");
-            if (num <= 0)
+            value = int.Parse(line.Substring(0, separator));
+            this.Left = value;
+            line = line.Substring(separator + 1);
+            separator = line.IndexOf(";");
+            if (separator <= 0)
             {
                 MessageBox.Show("Wrong application settings in the KW_HtmlEditor.ini file", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            num1 = int.Parse(strString.Substring(0, num));
-            this.Height = num1;
-            strString = strString.Substring(num + 1);
-            num1 = int.Parse(strString);
-            this.Width = num1;
+            value = int.Parse(line.Substring(0, separator));
+            this.Height = value;
+            line = line.Substring(separator + 1);
+            value = int.Parse(line);
+            this.Width = value;
         }
 
         private void ctrlDHTMLWrapper_AfterSwitchToSource(object sender, EventArgs e)
