@@ -317,7 +317,7 @@ namespace KW_HtmlEditor
                     catch (Exception exception)
                     {
                         MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        Module1._exit(1);
+                        NativeMethods._exit(1);
                     }
                     base.Text = this.openFileDialog1.FileName;
                 }
@@ -428,7 +428,7 @@ namespace KW_HtmlEditor
                 if (this.instDoc == null || this.instDoc.GetFileName().Length <= 0)
                 {
                     MessageBox.Show("Wrong Document!", "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                    Module1._exit(1);
+                    NativeMethods._exit(1);
                 }
                 else
                 {
@@ -439,7 +439,7 @@ namespace KW_HtmlEditor
                     catch (Exception exception)
                     {
                         MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        Module1._exit(1);
+                        NativeMethods._exit(1);
                     }
                 }
             }
@@ -457,7 +457,7 @@ namespace KW_HtmlEditor
                 catch (Exception exception)
                 {
                     MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                    Module1._exit(1);
+                    NativeMethods._exit(1);
                 }
             }
             if (this.instDoc != null && this.instDoc.GetFileName().Length > 0)
@@ -531,7 +531,7 @@ namespace KW_HtmlEditor
                 catch (Exception exception)
                 {
                     MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                    Module1._exit(1);
+                    NativeMethods._exit(1);
                 }
             }
             this.ctrlDHTMLWrapper.Visible = true;
@@ -589,7 +589,7 @@ namespace KW_HtmlEditor
             {
                 MessageBox.Show(exception.Message, "KW HTML Editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
-            result = Module1.ShellExecuteW(0, operation, file, 0, 0, 1);
+            result = NativeMethods.ShellExecuteW(0, operation, file, 0, 0, 1);
             IntPtr intPtr2 = new IntPtr((void*)file);
             Marshal.FreeHGlobal(intPtr2);
             IntPtr intPtr3 = new IntPtr((void*)operation);

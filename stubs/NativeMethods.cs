@@ -6,7 +6,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 
-public static class Module1
+public static class NativeMethods
 {
     [DllImport("msvcrt.dll")]
     public static extern void _exit(int status);
